@@ -249,7 +249,7 @@ public sealed class Shell
         if (_paced)
             while (_pacedFrom + _clock.Elapsed.TotalSeconds < Time.unscaledTime) Thread.Sleep(1);
         Time.frameCount++;
-        Time.deltaTime = Time.unscaledDeltaTime = Step;
+        Time.deltaTime = Step;
         Time.time += Step;
         Time.unscaledTime += Step;
         Physics.Simulate(Step);

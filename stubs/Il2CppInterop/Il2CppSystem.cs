@@ -28,9 +28,6 @@ namespace Il2CppSystem.Collections.Generic
         }
 
         public void Add(T item) => _items.Add(item);
-        public bool Remove(T item) => _items.Remove(item);
-        public void Clear() => _items.Clear();
-        public bool Contains(T item) => _items.Contains(item);
 
         public IEnumerator<T> GetEnumerator() => _items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

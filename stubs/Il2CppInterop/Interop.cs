@@ -29,7 +29,6 @@ namespace Il2CppInterop.Runtime.InteropTypes.Arrays
         private readonly T[] _items;
 
         public Il2CppReferenceArray(int length) { _items = new T[length]; }
-        public Il2CppReferenceArray(T[] items) { _items = (T[])items.Clone(); }
 
         public int Length => _items.Length;
 
@@ -41,9 +40,6 @@ namespace Il2CppInterop.Runtime.InteropTypes.Arrays
 
         public IEnumerator<T> GetEnumerator() => ((IEnumerable<T>)_items).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-
-        public static implicit operator Il2CppReferenceArray<T>(T[] items) =>
-            items == null ? null : new Il2CppReferenceArray<T>(items);
     }
 }
 

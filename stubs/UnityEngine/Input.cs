@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine), which can't be had here: the legacy Input class and
 // KeyCode. There is no keyboard or mouse; the host's frame loop feeds key and button states in
-// through SetKey and EndFrame, and may set mousePosition.
+// through SetKey and EndFrame.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -27,35 +27,28 @@ namespace UnityEngine
     {
         private static readonly HashSet<KeyCode> Held = new HashSet<KeyCode>();
         private static readonly HashSet<KeyCode> Pressed = new HashSet<KeyCode>();
-        private static readonly HashSet<KeyCode> Released = new HashSet<KeyCode>();
 
-        /// <summary>Screen pixels, y up from the bottom. Starts at the centre; the host may set it.</summary>
-        public static Vector3 mousePosition { get; set; } = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+        /// <summary>Screen pixels, y up from the bottom: the centre, where the crosshair is.</summary>
+        public static Vector3 mousePosition { get; } = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
 
         public static bool GetKey(KeyCode key) => Held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => Pressed.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => Released.Contains(key);
 
         // Mouse buttons are KeyCode.Mouse0 to Mouse6.
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
 
         /// <summary>
-        /// Host-only: presses or releases a key or mouse button. A change of state is also
-        /// recorded as this frame's press or release, until EndFrame.
+        /// Host-only: presses or releases a key or mouse button. A press is also this frame's
+        /// press, until EndFrame.
         /// </summary>
         public static void SetKey(KeyCode key, bool down)
         {
-            if (down) { if (Held.Add(key)) Pressed.Add(key); }
-            else if (Held.Remove(key)) Released.Add(key);
+            if (!down) Held.Remove(key);
+            else if (Held.Add(key)) Pressed.Add(key);
         }
 
-        /// <summary>Host-only: call after each frame, so presses and releases count for one frame.</summary>
-        public static void EndFrame()
-        {
-            Pressed.Clear();
-            Released.Clear();
-        }
+        /// <summary>Host-only: call after each frame, so a press counts for one frame.</summary>
+        public static void EndFrame() => Pressed.Clear();
     }
 }

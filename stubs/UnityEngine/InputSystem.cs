@@ -12,7 +12,6 @@ namespace UnityEngine.InputSystem
         public Vector2Control position { get; } = new Vector2Control();
         public ButtonControl leftButton { get; } = new ButtonControl(0);
         public ButtonControl rightButton { get; } = new ButtonControl(1);
-        public ButtonControl middleButton { get; } = new ButtonControl(2);
     }
 }
 
@@ -26,7 +25,6 @@ namespace UnityEngine.InputSystem.Controls
 
         public bool isPressed => Input.GetMouseButton(_button);
         public bool wasPressedThisFrame => Input.GetMouseButtonDown(_button);
-        public bool wasReleasedThisFrame => Input.GetMouseButtonUp(_button);
     }
 
     public class Vector2Control

@@ -8,16 +8,13 @@ using Il2CppInterop.Runtime.InteropTypes;
 
 namespace UnityEngine
 {
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube }
 
     public class Object : Il2CppObjectBase
     {
         internal bool destroyed;
 
         public virtual string name { get; set; } = "";
-
-        /// <summary>Host-only: whether DontDestroyOnLoad was called on this object.</summary>
-        public bool KeptOnLoad { get; private set; }
 
         public int GetInstanceID() => (int)Pointer;
 
@@ -35,33 +32,18 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>
-        /// Copies a GameObject with all its children and components (the root's name gets
-        /// "(Clone)"). For a component, copies its GameObject and returns the matching component.
-        /// </summary>
+        /// <summary>Copies a GameObject with all its children and components (the root's name gets "(Clone)").</summary>
         public static T Instantiate<T>(T original) where T : Object
         {
-            if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
-            if (original is GameObject go)
-            {
-                var copy = go.CloneTree(null);
-                copy.name = go.name + "(Clone)";
-                return (T)(Object)copy;
-            }
-            if (original is Component c)
-            {
-                var copy = c.gameObject.CloneTree(null);
-                copy.name = c.gameObject.name + "(Clone)";
-                return (T)(Object)copy.components[c.gameObject.components.IndexOf(c)];
-            }
-            throw new NotSupportedException("This stand-in only instantiates GameObjects and components.");
+            if (original is not GameObject go || go == null)
+                throw new NotSupportedException("This stand-in only instantiates live GameObjects.");
+            var copy = go.CloneTree(null);
+            copy.name = go.name + "(Clone)";
+            return (T)(Object)copy;
         }
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-            Object kept = target is Component c ? c.gameObject : target;
-            if (kept != null) kept.KeptOnLoad = true;
-        }
+        /// <summary>No scene is ever unloaded here, so everything is kept.</summary>
+        public static void DontDestroyOnLoad(Object target) { }
 
         /// <summary>A field-by-field copy that is a new object with its own pointer.</summary>
         internal Object ShallowCopy()
@@ -69,7 +51,6 @@ namespace UnityEngine
             var copy = (Object)MemberwiseClone();
             copy.RenewPointer();
             copy.destroyed = false;
-            copy.KeptOnLoad = false;
             return copy;
         }
 
@@ -149,17 +130,12 @@ namespace UnityEngine
                 Collect(go.transform.GetChild(i).gameObject, includeInactive, found);
         }
 
-        /// <summary>
-        /// A unit primitive with a mesh, a renderer and Unity's collider for it. Plane and Quad
-        /// come without a collider (Unity gives them a MeshCollider, which this stand-in lacks).
-        /// </summary>
+        /// <summary>A unit primitive with a mesh, a renderer and Unity's collider for it.</summary>
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var go = new GameObject(type.ToString());
             bool tall = type == PrimitiveType.Cylinder || type == PrimitiveType.Capsule;
-            var size = type == PrimitiveType.Plane ? new Vector3(10f, 0f, 10f)
-                : type == PrimitiveType.Quad ? new Vector3(1f, 1f, 0f)
-                : tall ? new Vector3(1f, 2f, 1f) : Vector3.one;
+            var size = tall ? new Vector3(1f, 2f, 1f) : Vector3.one;
             go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = type.ToString(), bounds = new Bounds(Vector3.zero, size) };
             go.AddComponent<MeshRenderer>().sharedMaterial = Material.Default;
             if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
@@ -222,12 +198,6 @@ namespace UnityEngine
         {
             get => gameObject.name;
             set => gameObject.name = value;
-        }
-
-        public string tag
-        {
-            get => gameObject.tag;
-            set => gameObject.tag = value;
         }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();

@@ -92,11 +92,9 @@ namespace UnityEngine
         }
 
         public void SetFloat(string name, float value) => _floats[name] = value;
-        public float GetFloat(string name) => _floats.TryGetValue(name, out var v) ? v : 0f;
         public void SetColor(string name, Color value) => _colors[name] = value;
-        public Color GetColor(string name) => _colors.TryGetValue(name, out var c) ? c : default;
+        private Color GetColor(string name) => _colors.TryGetValue(name, out var c) ? c : default;
         public void EnableKeyword(string keyword) => _keywords.Add(keyword);
-        public bool IsKeywordEnabled(string keyword) => _keywords.Contains(keyword);
     }
 
     public class Texture : Object
@@ -134,10 +132,6 @@ namespace UnityEngine
         {
             if (x >= 0 && x < width && y >= 0 && y < height) _pixels[y * width + x] = color;
         }
-
-        /// <summary>Coordinates outside the texture are clamped to its edge.</summary>
-        public Color GetPixel(int x, int y) =>
-            _pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
 
         /// <summary>Unity uploads the pixels to the GPU here; there is none, so it does nothing.</summary>
         public void Apply() { }

@@ -5,13 +5,11 @@ namespace UnityEngine
 {
     public static class Time
     {
-        // Public setters are host-only: Unity's are read-only (apart from timeScale).
+        // Public setters are host-only: Unity's are read-only.
         public static float time { get; set; }
         public static float unscaledTime { get; set; }
         public static float deltaTime { get; set; }
-        public static float unscaledDeltaTime { get; set; }
         public static int frameCount { get; set; }
-        public static float timeScale { get; set; } = 1f;
     }
 
     public static class Screen

@@ -58,8 +58,6 @@ namespace UnityEngine
         public Vector3 TransformPoint(Vector3 point) => localToWorldMatrix.MultiplyPoint3x4(point);
         public Vector3 InverseTransformPoint(Vector3 point) => worldToLocalMatrix.MultiplyPoint3x4(point);
         /// <summary>Rotates only: scale doesn't change a direction.</summary>
-        public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
         {
             this.position = position;

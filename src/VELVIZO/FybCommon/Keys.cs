@@ -22,14 +22,14 @@ internal static class Keys
 /// <summary>The Input System's mouse, for games where the legacy Input is off.</summary>
 internal static class InputUtil
 {
-    /// <summary>0 left, 1 right, 2 middle.</summary>
+    /// <summary>0 left, 1 right.</summary>
     public static bool MouseHeld(int button)
     {
         try
         {
             var m = Mouse.current;
             if (m == null) return false;
-            return (button == 0 ? m.leftButton : button == 1 ? m.rightButton : m.middleButton).isPressed;
+            return (button == 0 ? m.leftButton : m.rightButton).isPressed;
         }
         catch { return false; }
     }
