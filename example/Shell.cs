@@ -94,6 +94,11 @@ public sealed class Shell
             case "hold": Key(a[1], true); Frames(Num(a[2])); Key(a[1], false); Frame(); break;
             case "down": Key(a[1], true); Frame(); break;
             case "up": Key(a[1], false); Frame(); break;
+            case "placed":
+                foreach (var p in VELVIZO.ZenroLix.Placement.Items)
+                    if (p.Go != null)
+                        _out.WriteLine($"  {p.Spec.Id} at {p.Go.transform.position} turned {p.Go.transform.eulerAngles.y:0} hole {p.Channel}{(p.Go.activeSelf ? "" : " (hidden)")}");
+                break;
             default:
                 if (!loaded) { _out.WriteLine("Load a save first: load DIR"); break; }
                 InSave(cmd, a);
@@ -175,11 +180,6 @@ public sealed class Shell
                 var shown = NotificationsManager.Instance.Shown;
                 foreach (var t in shown) _out.WriteLine("  ! " + t);
                 shown.Clear();
-                break;
-            case "placed":
-                foreach (var p in VELVIZO.ZenroLix.Placement.Items)
-                    if (p.Go != null)
-                        _out.WriteLine($"  {p.Spec.Id} at {p.Go.transform.position} turned {p.Go.transform.eulerAngles.y:0} hole {p.Channel}{(p.Go.activeSelf ? "" : " (hidden)")}");
                 break;
             default:
                 _out.WriteLine("Unknown command: " + cmd);

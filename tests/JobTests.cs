@@ -129,14 +129,14 @@ public class JobTests
     {
         new Game(_dir);
         var cfg = Path.Combine(_dir, "UserData", "MelonPreferences.cfg");
-        File.WriteAllText(cfg, File.ReadAllText(cfg).Replace("WalkToBall = true", "WalkToBall = false").Replace("PriceMultiplier = 1.0", "PriceMultiplier = 2.0"));
+        File.WriteAllText(cfg, File.ReadAllText(cfg).Replace("WalkToBall = true", "WalkToBall = false").Replace("PriceMultiplier = 1.0", "PriceMultiplier = 0.5"));
         var game = new Game(_dir);
-        Assert.Contains("mg_course  Mini Golf Course (9 Holes)  $13000", game.Do("load s", "shops"));
-        game.Do("buy mg_course", "equip mg_course", "goto 0 -14", "look 0 0 -8", "press Mouse0", "equip");
+        Assert.Contains("mg_course  Mini Golf Course (9 Holes)  $3250", game.Do("load s", "shops"));
+        game.Do(Game.WithCourse.Skip(1).ToArray());
         game.Do(Game.AtTee1);
-        game.Do("press E");
+        Assert.Contains("HOLE 1", game.Do("press E", "screen"));
         var before = game.Screen().Split('\n')[1];
-        game.Do("press Mouse0", "wait 4");
+        game.Do("press Mouse0", "wait 6");
         Assert.Equal(before, game.Screen().Split('\n')[1]);
     }
 
@@ -146,8 +146,10 @@ public class JobTests
         var game = new Game(_dir);
         game.Do(Game.WithCourse);
         game.Do(Game.AtTee1);
-        game.Do("press E", "quit", "load other");
+        game.Do("press E", "quit");
         Assert.Equal("> placed\n", game.Do("placed"));
+        Assert.False((bool)game.Mod("MiniGolf.Golf").GetField("Playing", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static)!.GetValue(null)!);
+        game.Do("load other");
         Assert.DoesNotContain("HOLE", game.Screen());
     }
 }
