@@ -72,13 +72,15 @@ public class RuleTests
     public void HostHandle_TakesEachSequenceOnce()
     {
         var game = new Game(_dir);
-        game.Do("load s");
+        game.Do("host " + Path.Combine(_dir, "lobby"), "load s");
         const string add = "\tadd\tmg_tee\t8,0,4\t0,0,0,1";
         game.Call("VELVIZO.ZenroLix.Placement", "HostHandle", "friend\n1" + add + "\n1" + add + "\n0" + add);
         game.Call("VELVIZO.ZenroLix.Placement", "HostHandle", "friend\n1" + add);
         Assert.Single(game.Do("placed").Split('\n'), l => l.Contains("mg_tee"));
         game.Call("VELVIZO.ZenroLix.Placement", "HostHandle", "friend\n1" + add + "\n2" + add);
         Assert.Equal(2, game.Do("placed").Split('\n').Count(l => l.Contains("mg_tee")));
+        game.Call("VELVIZO.ZenroLix.Placement", "HostHandle", "friend\n3\tadd\tmg_nope\t0,0,0\t0,0,0,1");
+        Assert.Equal("1:mg_nope,-1,1", game.Call("VELVIZO.FybCommon.FortifyApi", "SharedState", NetKey + "_gr_friend"));
     }
 
     [Fact]
@@ -176,15 +178,22 @@ public class RuleTests
     }
 
     [Fact]
-    public void Penalties_WaterAndOutOfBoundsAddAStroke()
+    public void Penalties_WaterAndOutOfBoundsAddAStrokeUpToEight()
     {
         var game = new Game(_dir);
         game.Do(Game.WithCourse);
         game.Do(Game.AtTee1);
-        game.Do("press E", "look -2.6 0.19 -30", "hold Mouse0 1.1", "wait 1.5");
+        string[] outOfBounds = { "look -2.6 0.19 -30", "hold Mouse0 1.1", "wait 1.5" };
+        game.Do("press E");
+        game.Do(outOfBounds);
         var screen = game.Screen();
         Assert.Contains("| Out of bounds! +1 stroke", screen);
         Assert.Contains("STROKES 2", screen);
+        game.Do(outOfBounds.Concat(outOfBounds).Concat(outOfBounds).ToArray());
+        game.Do("press Mouse0", "wait 6");
+        screen = game.Do("down C", "screen", "up C");
+        Assert.Contains("| That's the limit for this hole (8).", screen);
+        Assert.Contains("| Player  8  -", screen);
         game.Do("press X", "goto 2.6 -1.1", "look 2.6 0.1 0.05", "wait 0.5", "press E", "hold Mouse0 0.7", "wait 1");
         screen = game.Screen();
         Assert.Contains("| Splash! +1 stroke", screen);
