@@ -11,15 +11,11 @@ namespace Il2CppScheduleOne
 {
     public static class GameInput
     {
-        public enum ButtonCode { PrimaryClick, SecondaryClick, Interact }
+        public enum ButtonCode { PrimaryClick }
         public static bool IsTyping;
 
-        public static bool GetButtonDown(ButtonCode button) => button switch
-        {
-            ButtonCode.PrimaryClick => Input.GetMouseButtonDown(0),
-            ButtonCode.SecondaryClick => Input.GetMouseButtonDown(1),
-            _ => Input.GetKeyDown(KeyCode.E)
-        };
+        /// <summary>The primary click is the left mouse button.</summary>
+        public static bool GetButtonDown(ButtonCode button) => Input.GetMouseButtonDown(0);
     }
 }
 
