@@ -35,7 +35,7 @@ public class RuleTests
         var game = new Game(_dir);
         game.Do("load s");
         game.Do(Game.Place("mg_fairway", 0, 0));
-        game.Do("buy mg_bumper 160", "goto 0 -2", "look 0 0.1 0", "down Mouse1", "wait 0.5");
+        game.Do("buy mg_bumper 160", "goto 0 -2", "look 0 0.1 0", "down Mouse1", "wait 0.8");
         Assert.Contains("| Your inventory is full", game.Screen());
         game.Do("up Mouse1");
         Assert.Contains("mg_fairway at (0.00, 0.00, 0.00)", game.Do("placed"));

@@ -12,8 +12,9 @@ internal static class PickupHold
     private static int _frame = -1;
 
     /// <summary>
-    /// True once the right button has been held on the same piece for HoldFor seconds. Starts again
-    /// when the aim leaves it (a frame it isn't asked about) or the button is let go.
+    /// True once the right button has been held on the same piece for HoldFor seconds, and for as long
+    /// as it stays held there. Starts again when the aim leaves it (a frame it isn't asked about) or the
+    /// button is let go.
     /// </summary>
     public static bool Held(GameObject go)
     {
@@ -26,8 +27,6 @@ internal static class PickupHold
             _since = Time.unscaledTime;
             return false;
         }
-        if (Time.unscaledTime - _since < HoldFor) return false;
-        _on = null;
-        return true;
+        return Time.unscaledTime - _since >= HoldFor;
     }
 }
