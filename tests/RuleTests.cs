@@ -206,7 +206,9 @@ public class RuleTests
         var game = new Game(_dir);
         game.Do(Game.WithCourse);
         dynamic course = Field(FirstPiece(game), "Go").transform;
-        dynamic spin = course.Find("mg_hole3").Find("mg_spin"), slide = course.Find("mg_hole7").Find("mg_slide");
+        dynamic spin = course.Find("mg_hole3").Find("mg_spin"), slide = course.Find("mg_hole7").Find("mg_slide"), hole6 = course.Find("mg_hole6");
+        // Hole 6's cup disc rides up onto the raised slab with its marker.
+        Assert.True((float)hole6.Find("Cylinder").localPosition.y > (float)hole6.Find("mg_cup_6").localPosition.y);
         float turn = spin.localRotation.z, at = slide.localPosition.x;
         game.Do("wait 0.5");
         Assert.NotEqual(turn, (float)spin.localRotation.z);

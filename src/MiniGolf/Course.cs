@@ -134,10 +134,12 @@ namespace MiniGolf
                     // The cup rides up with the slab.
                     {
                         // The cup marker from above must already exist under this hole. The cup is
-                        // at z 5.8 and the slab spans z 3.7 to 6.1, so the marker is lifted by the
-                        // slab's 0.24.
+                        // at z 5.8 and the slab spans z 3.7 to 6.1, so the marker, and the flag's
+                        // disc, rod and board that stand at the same z, are lifted by the slab's 0.24.
                         var c = h.Find("mg_cup_6");
-                        if (c != null) c.localPosition += new Vector3(0, 0.24f, 0);
+                        if (c != null)
+                            for (int k = 0; k < h.childCount; k++)
+                                if (h.GetChild(k).localPosition.z == c.localPosition.z) h.GetChild(k).localPosition += new Vector3(0, 0.24f, 0);
                     }
                     break;
                 case 7: // sliding block across the lane
