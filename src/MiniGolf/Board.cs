@@ -54,7 +54,7 @@ namespace MiniGolf
                 if (FortifyApi.IsGuest)
                 {
                     // A guest sends only when its row has changed since the last send.
-                    if (_myLine != _sent) { _sent = _myLine; FortifyApi.SendRequest(HoldPlay, _myLine); }
+                    if (_myLine != _sent) { FortifyApi.SendRequest(HoldPlay, _myLine); _sent = _myLine; }
                     // The shared board also holds this guest's own row; drawing skips it by name.
                     Read(FortifyApi.SharedState(HoldBoard));
                 }
@@ -73,7 +73,7 @@ namespace MiniGolf
                                 + kv.Value.Ball.x.ToString("0.00", CultureInfo.InvariantCulture) + "," + kv.Value.Ball.y.ToString("0.00", CultureInfo.InvariantCulture) + "," + kv.Value.Ball.z.ToString("0.00", CultureInfo.InvariantCulture));
                     string mine = string.Join(";", lines);
                     // The board is shared only when the merged text changes.
-                    if (mine != _pub) { _pub = mine; FortifyApi.ShareState(HoldBoard, mine); }
+                    if (mine != _pub) { FortifyApi.ShareState(HoldBoard, mine); _pub = mine; }
                 }
             }
             catch { }
