@@ -262,7 +262,8 @@ internal static class Placement
             // Withdrawn from the outbox too or it keeps landing after being refused, and is handed back again each time.
             NetOutbox.RemoveAll(e => e.Seq == seq);
 
-            GiveLocal(id, -1, 1);
+            // Owed, so what doesn't fit now is handed out once there's room.
+            NetOwed.Add((id, -1, 1));
             var name = Catalog.Get(id)?.Name ?? id;
             Kit.Log?.Warning("Co-op: the host's game never took the " + name + ". Gave it back. Both players need the same EldeLio mods and versions.");
             try { FortifyApi.Notify(Kit.Title, "Your friend's game didn't take the " + name + ", so you got it back. You both need the same mods and versions."); } catch { }
