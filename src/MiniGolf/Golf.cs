@@ -317,11 +317,10 @@ internal static class Golf
         }
         // down the cup?
         Vector3 d = pos - h.Cup;
-        // Named drag but holds the ball's speed.
-        float drag = _rb.velocity.magnitude;
+        float speed = _rb.velocity.magnitude;
         // Drops in within 7.5 cm horizontally, under 12 cm above the cup and below 2.6 m/s. Faster
         // balls roll over.
-        if (new Vector2(d.x, d.z).magnitude < 0.075f && d.y < 0.12f && drag < 2.6f)
+        if (new Vector2(d.x, d.z).magnitude < 0.075f && d.y < 0.12f && speed < 2.6f)
         {
             // Kinematic so physics doesn't fight the lerp. FinishHole turns physics back on.
             _sinking = true; _sinkT = 0f; _rb.isKinematic = true;
@@ -346,7 +345,7 @@ internal static class Golf
         {
             // At rest once speed stays under 0.06 for more than 0.45 s. Any faster frame restarts
             // the timer.
-            if (drag < 0.06f)
+            if (speed < 0.06f)
             {
                 _stillFor += dt;
                 if (_stillFor > 0.45f)
