@@ -20,8 +20,8 @@ namespace MiniGolf
         /// </summary>
         private sealed class Row { public string Name; public int Hole; public int[] Strokes = new int[9]; public Vector3 Ball; public GameObject Go; public float Seen; }
         private static readonly Dictionary<string, Row> Rows = new Dictionary<string, Row>();
-        const string HoldPlay = "mg_play";
-        const string HoldBoard = "mg_board";
+        const string PlayKey = "mg_play";
+        const string BoardKey = "mg_board";
         static float _next;
         static string _myLine = "";
         static string _sent = "", _pub = "";
@@ -54,13 +54,13 @@ namespace MiniGolf
                 if (FortifyApi.IsGuest)
                 {
                     // A guest sends only when its row has changed since the last send.
-                    if (_myLine != _sent) { FortifyApi.SendRequest(HoldPlay, _myLine); _sent = _myLine; }
+                    if (_myLine != _sent) { FortifyApi.SendRequest(PlayKey, _myLine); _sent = _myLine; }
                     // The shared board also holds this guest's own row; drawing skips it by name.
-                    Read(FortifyApi.SharedState(HoldBoard));
+                    Read(FortifyApi.SharedState(BoardKey));
                 }
                 else
                 {
-                    foreach (string req in FortifyApi.TakeRequests(HoldPlay)) Read(req);
+                    foreach (string req in FortifyApi.TakeRequests(PlayKey)) Read(req);
                     // This is read after the requests, so the host's row wins if a guest reports
                     // the same name.
                     if (_myLine.Length > 0) Read(_myLine);        // host's own row
@@ -71,9 +71,9 @@ namespace MiniGolf
                         if (Time.unscaledTime - kv.Value.Seen < 600f)
                             lines.Add(kv.Key + "=" + kv.Value.Hole + "|" + string.Join(",", kv.Value.Strokes) + "|"
                                 + kv.Value.Ball.x.ToString("0.00", CultureInfo.InvariantCulture) + "," + kv.Value.Ball.y.ToString("0.00", CultureInfo.InvariantCulture) + "," + kv.Value.Ball.z.ToString("0.00", CultureInfo.InvariantCulture));
-                    string mine = string.Join(";", lines);
+                    string board = string.Join(";", lines);
                     // The board is shared only when the merged text changes.
-                    if (mine != _pub) { FortifyApi.ShareState(HoldBoard, mine); _pub = mine; }
+                    if (board != _pub) { FortifyApi.ShareState(BoardKey, board); _pub = board; }
                 }
             }
             catch { }
