@@ -25,7 +25,7 @@ namespace Schedule2
         internal static long Start() => On ? System.Diagnostics.Stopwatch.GetTimestamp() : 0;
         internal static void Stop(string k, long t0)
         {
-            if (On && t0 != 0) Nop.RecPerf(k, System.Diagnostics.Stopwatch.GetTimestamp() - t0);
+            if (On && t0 != 0) PerfTotals.RecPerf(k, System.Diagnostics.Stopwatch.GetTimestamp() - t0);
         }
         // Measures one method in isolation under its own key. Zero indirection off.
         internal static void Time(string k, System.Action a)
@@ -33,7 +33,7 @@ namespace Schedule2
             if (!On) { a(); return; }
             long t0 = System.Diagnostics.Stopwatch.GetTimestamp();
             a();
-            Nop.RecPerf(k, System.Diagnostics.Stopwatch.GetTimestamp() - t0);
+            PerfTotals.RecPerf(k, System.Diagnostics.Stopwatch.GetTimestamp() - t0);
         }
     }
 

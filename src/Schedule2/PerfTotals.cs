@@ -3,7 +3,7 @@ using System.Collections.Generic;
 namespace Schedule2
 {
     // Running totals that Perf records into.
-    internal static class Nop
+    internal static class PerfTotals
     {
         internal static readonly Dictionary<string, long> Totals = new Dictionary<string, long>();
 
