@@ -14,7 +14,7 @@ namespace MiniGolf
         internal static Material Red => VELVIZO.ZenroLix.Models.Mat("mg_red", new Color(0.9f, 0.12f, 0.1f), smooth: 0.4f);
         internal static Material Yellow => VELVIZO.ZenroLix.Models.Mat("mg_yellow", new Color(0.98f, 0.8f, 0.12f), smooth: 0.4f);
         internal static Material Stone => VELVIZO.ZenroLix.Models.Mat("mg_stone", new Color(0.62f, 0.6f, 0.57f), smooth: 0.15f);
-        internal static Material Mat => VELVIZO.ZenroLix.Models.Mat("mg_mat", new Color(0.08f, 0.3f, 0.12f), smooth: 0.05f);
+        internal static Material TeeMat => VELVIZO.ZenroLix.Models.Mat("mg_mat", new Color(0.08f, 0.3f, 0.12f), smooth: 0.05f);
         internal const float Top = 0.08f;
 
         // A solid collidable box in lane/feature colour.
@@ -67,7 +67,7 @@ namespace MiniGolf
             // Tee marker: a small square the player can see against the felt.
             float y = Top;
             VELVIZO.ZenroLix.Models.Box(h, new Vector3(0, y + 0.003f, 0.45f), new Vector3(0.4f, 0.006f, 0.4f),
-                Mat);
+                TeeMat);
             Marker(h, "mg_tee_" + n, new Vector3(0, y + 0.06f, 0.45f));
 
             // Cup sits at the end of the lane with the flag above it.
@@ -153,7 +153,7 @@ namespace MiniGolf
                     // below rests on the stone tops at y + 0.3.
                     Solid(h, new Vector3(-0.42f, y + 0.15f, 3.2f), new Vector3(0.66f, 0.3f, 1.4f), Stone);
                     Solid(h, new Vector3(0.42f, y + 0.15f, 3.2f), new Vector3(0.66f, 0.3f, 1.4f), Stone);
-                    VELVIZO.ZenroLix.Models.Box(h, new Vector3(0, y + 0.34f, 3.2f), new Vector3(1.5f, Top, 1.4f), Stone);
+                    VELVIZO.ZenroLix.Models.Box(h, new Vector3(0, y + 0.34f, 3.2f), new Vector3(w, Top, 1.4f), Stone);
                     break;
                 case 9: // water carry: a wide band in front of the cup
                     // The slope ends near z 3.1, just before the water band at z 3.15 to 4.05.
@@ -209,7 +209,7 @@ namespace MiniGolf
         {
             var t = VELVIZO.ZenroLix.Models.NewRoot("mg_tee_piece");
             Solid(t.transform, new Vector3(0, 0.04f, 0), new Vector3(1.5f, Top, 0.8f), Felt);
-            VELVIZO.ZenroLix.Models.Box(t.transform, new Vector3(0, 0.083f, 0), new Vector3(0.5f, 0.006f, 0.5f), Mat);
+            VELVIZO.ZenroLix.Models.Box(t.transform, new Vector3(0, 0.083f, 0), new Vector3(0.5f, 0.006f, 0.5f), TeeMat);
             VELVIZO.ZenroLix.Models.Box(t.transform, new Vector3(-0.95f, 0.35f, 0), new Vector3(0.05f, 0.7f, 0.05f), Rail);
             VELVIZO.ZenroLix.Models.Box(t.transform, new Vector3(-0.95f, 0.75f, 0), new Vector3(0.05f, 0.26f, 0.36f), Red);
             Marker(t.transform, "mg_tee", new Vector3(0, 0.14f, 0));
