@@ -1064,7 +1064,7 @@ internal static class Placement
             // A kit's own use handler may say what aiming at it does; otherwise it's the pickup hint.
             string text;
             if (!Kit.Use.TryGetValue(placed.Spec.Id, out var use) || !use(placed, hit, out text))
-                text = "[Hold Right Click] Pick up " + placed.Spec.Name;
+                text = "[" + Core.PickupLabel + "] Pick up " + placed.Spec.Name;
             _hint = text;
 
             // Picked up on a held right click, if the kit lets it go.
