@@ -49,7 +49,7 @@ sealed class Game : AssemblyLoadContext
     /// <summary>The screen now: what the mod draws and the notifications since the last look.</summary>
     public string Screen() => Do("screen");
 
-    /// <summary>A static member of the mod's own code, for the rules behind the jobs.</summary>
+    /// <summary>A static member of the mod's own code, for the rules behind the features.</summary>
     public object Call(string type, string method, params object[] args) =>
         Mod(type).GetMethod(method, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)!.Invoke(null, args);
 

@@ -2,7 +2,7 @@ using System.Collections;
 using System.Reflection;
 using System.Text;
 
-/// <summary>The rules the jobs rest on, related cases grouped.</summary>
+/// <summary>The rules the features rest on, related cases grouped.</summary>
 public class RuleTests
 {
     private const char F = '\x1F', R = '\x1E';

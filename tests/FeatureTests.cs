@@ -1,5 +1,5 @@
-/// <summary>One short test a job, typed into the shell as a player would.</summary>
-public class JobTests
+/// <summary>One short test a feature, typed into the shell as a player would.</summary>
+public class FeatureTests
 {
     private readonly string _dir = Game.Folder();
 
